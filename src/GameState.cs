@@ -1,0 +1,7 @@
+public enum GameState
+{
+    Prepare,
+    Playing,
+    PassLevel,
+    GameOver
+}
