@@ -164,11 +164,15 @@ public class GameManager : MySingleton<GameManager>
         listLevelZones.Clear();
         listLevelZones.AddRange(CurrentLevelData.levelZones);
 
-        // Walls are reused when the new level needs no more than the old one and neither level has
-        // empty walls; recolouring and repositioning happen later in UseAndPosWalls.
+        // Walls are reused when the new level needs no more than the old one, neither level has
+        // empty walls or zones and the new one keeps the start walls; recolouring and repositioning
+        // happen later in UseAndPosWalls.
         if (CurrentLevelData.MaxWalls <= prevMaxWalls
             && prevEmptyWallsCnt == 0
-            && listEmptyWalls.Count == 0)
+            && listEmptyWalls.Count == 0
+            && listSections.Count == 0
+            && listLevelZones.Count == 0
+            && CurrentLevelData.startingWalls == null)
         {
             return;
         }
@@ -394,7 +398,6 @@ public class GameManager : MySingleton<GameManager>
 
             for (int j = 0; j < listSections.Count; j++)
             {
-                sectionWallCtrl[j] = listSections[j].GetComponent<WallController>();
                 Transform firstChild = listSections[j].transform.GetChild(0);
                 Transform lastChild = listSections[j].transform.GetChild(lastChildIx[j]);
                 // Section walls run downward, so the first child is the top and the last the
@@ -410,6 +413,7 @@ public class GameManager : MySingleton<GameManager>
 
         for (int j = 0; j < sectionWallCtrl.Length; j++)
         {
+            sectionWallCtrl[j] = listSections[j].GetComponent<WallController>();
             sectionWallCtrl[j].RotateTo(1f, Quaternion.Euler(0, ranAngles[UnityEngine.Random.Range(0, ranAngles.Length - 1)], 0));
         }
 

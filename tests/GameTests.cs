@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -221,6 +222,24 @@ public class GameTests
         Assert.Equal(-18.33f, free[0], 2);
         Assert.Equal(-40f, free[1], 2);
         Assert.Equal(-26.67f, section.GetComponentsInChildren<Collider>().Single().transform.localPosition.y, 2);
+    }
+
+    [Fact]
+    public void ZoneLevel_AfterAsManyPlainWallsAndWithNoObstacles_StillBuildsAndTurnsItsSection()
+    {
+        Scene scene = Load();
+        LevelData level2 = ((LevelData[])typeof(GameManager).GetField("levelsData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scene.game))[2];
+        level2.emptyWalls = new EmtpyWallData[0];
+        level2.MinWalls = 8;
+        level2.MaxWalls = 9;
+        level2.Obstacles = new ObstacleData[0];
+        scene.RunUntilPlaying();
+        Finish(scene);
+        scene.RunUntilPlaying();
+
+        Transform section = Walls(scene)[4].parent;
+        Assert.Equal("Section", section.gameObject.name);
+        Assert.Contains(MathF.Round(section.localRotation.eulerAngles.y), new[] { 90f, 270f });
     }
 
     [Fact]
