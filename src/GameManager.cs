@@ -103,8 +103,7 @@ public class GameManager : MySingleton<GameManager>
         gameState = GameState.Prepare;
 
         // Graphics memory is in megabytes; below 1024 shadows are turned off entirely.
-        int mem = SystemInfo.graphicsMemorySize;
-        if (mem < DeviceMinMem)
+        if (SystemInfo.graphicsMemorySize < DeviceMinMem)
         {
             QualitySettings.shadowDistance = 0f;
         }
@@ -207,7 +206,7 @@ public class GameManager : MySingleton<GameManager>
             EmtpyWallData emtpyWall = listEmptyWalls.Find(w => { return w.wallPosNum == i; });
             if (emtpyWall.prefabEmptyWall != null)
             {
-                go = Instantiate(emtpyWall.prefabEmptyWall, zeroV3, Quaternion.identity) as GameObject;
+                go = Instantiate(emtpyWall.prefabEmptyWall, zeroV3, Quaternion.identity);
                 go.SetActive(false);
                 go.transform.SetParent(parentWalls);
                 // Parked far below the play area while inactive; UseAndPosWalls moves it into
@@ -228,7 +227,7 @@ public class GameManager : MySingleton<GameManager>
                 goParent.transform.SetParent(parentWalls);
                 listSections.Add(goParent);
 
-                go = Instantiate(lZone.prefabEmptyWall, zeroV3, Quaternion.identity) as GameObject;
+                go = Instantiate(lZone.prefabEmptyWall, zeroV3, Quaternion.identity);
                 go.SetActive(false);
                 go.transform.SetParent(goParent.transform);
                 go.transform.localPosition = new Vector3(0, -500, 0);
@@ -240,7 +239,7 @@ public class GameManager : MySingleton<GameManager>
                     // Advances the outer index past each wall this zone consumes. An empty wall
                     // and a zone on the same slot both add a wall, which shifts the later walls.
                     i++;
-                    go = Instantiate(CurrentLevelData.prefabWall, zeroV3, Quaternion.identity) as GameObject;
+                    go = Instantiate(CurrentLevelData.prefabWall, zeroV3, Quaternion.identity);
                     go.SetActive(false);
                     go.transform.SetParent(goParent.transform);
                     go.transform.localPosition = new Vector3(0, -500, 0);
@@ -252,7 +251,7 @@ public class GameManager : MySingleton<GameManager>
             // Plain wall only when this slot added no empty wall and no zone.
             if(!hasCustomWall)
             { 
-                go = Instantiate(CurrentLevelData.prefabWall, zeroV3, Quaternion.identity) as GameObject;
+                go = Instantiate(CurrentLevelData.prefabWall, zeroV3, Quaternion.identity);
                 go.SetActive(false);
                 go.transform.SetParent(parentWalls);
                 go.transform.localPosition = new Vector3(0, -500, 0);
@@ -272,7 +271,7 @@ public class GameManager : MySingleton<GameManager>
 
         for (int i = 0; i < CurrentLevelData.Obstacles.Length; i++)
         {
-            GameObject go = Instantiate(CurrentLevelData.Obstacles[i].perfabObstacle, zeroV3, Quaternion.identity) as GameObject;
+            GameObject go = Instantiate(CurrentLevelData.Obstacles[i].perfabObstacle, zeroV3, Quaternion.identity);
             go.SetActive(false);
             go.transform.SetParent(parentObstacles);
             // Also parked below the play area until UseAndPosWalls places it.

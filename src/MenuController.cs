@@ -191,7 +191,7 @@ public class MenuController : MySingleton<MenuController>
         }
         else
         {
-            Destroy(go.gameObject, 0.5f);
+            Destroy(go, 0.5f);
         }
     }
 }
