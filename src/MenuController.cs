@@ -168,8 +168,8 @@ public class MenuController : MySingleton<MenuController>
     {
         // Random screen offset of up to 120 sideways and 220 up or down; the parent is set with
         // worldPositionStays false, so it is local to the combo panel.
-        Vector3 ccc = new Vector3(UnityEngine.Random.Range(-120, 120), UnityEngine.Random.Range(-220, 220), prebafComboTxt.transform.position.z);
-        GameObject go = Instantiate(prebafComboTxt, ccc, prebafComboTxt.transform.rotation);
+        Vector3 comboPos = new Vector3(UnityEngine.Random.Range(-120, 120), UnityEngine.Random.Range(-220, 220), prebafComboTxt.transform.position.z);
+        GameObject go = Instantiate(prebafComboTxt, comboPos, prebafComboTxt.transform.rotation);
         go.transform.SetParent(ComboBoxPanel.transform, false);
         go.GetComponent<TextMeshProUGUI>().color = UnityEngine.Random.ColorHSV(0f, 1f, 1f, 1f, 0.5f, 1f);
         Animator comboPanelAnimator = go.GetComponent<Animator>();
