@@ -118,7 +118,7 @@ public class GameManager : MySingleton<GameManager>
 
         MenuController.Instance.SetTotalScoreStart(PlayerPrefs.GetInt(GlobalScore_PPK, 0));
 
-        MenuController.instance.SetStartLevel(CurrentLevel);
+        MenuController.Instance.SetStartLevel(CurrentLevel);
         // Default start walls; PrecreateWalls may replace this with the level's own startingWalls.
         startWallsColor = startWall1.parent.GetComponentsInChildren<SetColor>();
         PrecreateWalls();
@@ -141,7 +141,7 @@ public class GameManager : MySingleton<GameManager>
         gameState = GameState.Prepare;
         MenuController.Instance.ShowHUDMenu();
         MenuController.Instance.SetHudLevel(CurrentLevel);
-        MenuController.instance.UpdateHudScore(curScore);
+        MenuController.Instance.UpdateHudScore(curScore);
         // Integer Random.Range excludes MaxWalls, so the count runs from MinWalls to MaxWalls - 1,
         // never past the pooled walls.
         yield return StartCoroutine(UseAndPosWalls(levelCreationTime,
