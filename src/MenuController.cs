@@ -73,7 +73,7 @@ public class MenuController : MySingleton<MenuController>
         hudScore.text = score.ToString();
         // Forces scale back to 1 after the punch, so overlapping punches from rapid scoring cannot
         // leave the text enlarged.
-        hudScore.transform.DOPunchScale(new Vector3(.5f, .5f, .5f), 0.1f).OnComplete(() => { hudScore.transform.localScale = new Vector3(1f, 1f, 1f); });
+        hudScore.transform.DOPunchScale(new Vector3(.5f, .5f, .5f), 0.1f).OnComplete(() => { hudScore.transform.localScale = Vector3.one; });
     }
 
     public void HideStartMenu()
